@@ -145,7 +145,7 @@ namespace Com.Pelvitia.PC.TouchMemo
             m_imageModeDrawCanvasMargin = new Thickness(0);
 
             // モードによって外観を変える
-            if (mode == EditMode.Memo)
+            if (mode == EditMode.TextMode)
             {
                 // 手書き部分は消す
                 DrawCanvas.Visibility = Visibility.Hidden;
