@@ -1068,7 +1068,7 @@ namespace Com.Pelvitia.PC.TouchMemo
             {
                 // InvariantCulture keeps the file name independent of the user's regional format
                 // settings.
-                string date = string.Format(CultureInfo.InvariantCulture, Properties.Resources.MemoImageFileNameFormat, m_memoData.CreationTime);
+                string date = string.Format(CultureInfo.InvariantCulture, Properties.Resources.MemoImageFileNameFormat, m_memoData.CreationTime, m_memoData.GetHashCode());
                 m_memoData.ImagePath = MiscellaneousHelper.GetUniqueFilePath(MiscellaneousHelper.MemoImageFolderPath, date, Properties.Resources.MemoImageFileExtension);
             }
             SaveImage(m_memoData.ImagePath, image);
