@@ -579,7 +579,7 @@ namespace Com.Pelvitia.PC.TouchMemo
             catch (Exception ex)
             {
                 ApplicationTraceSource.TraceEvent(TraceEventType.Warning, 0, ex.ToString());
-                MessageBox.Show(this, StringResourceManager.Instance.ApplicationResources.CannotUseImageFileMessage, StringResourceManager.Instance.ApplicationResources.DeleteMemoConfirmationMessageCaption);
+                MessageBox.Show(this, StringResourceManager.Instance.ApplicationResources.CannotUseImageFileMessage, StringResourceManager.Instance.ApplicationResources.CannotUseImageFileMessageCaption);
             }
         }
 
