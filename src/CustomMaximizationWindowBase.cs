@@ -124,8 +124,8 @@ namespace Com.Pelvitia.PC.TouchMemo
         {
             if (msg == WM_TABLET_FLICK)
             {
-                // lParam のビット5から7がフリックの方向
-                var direction = (FLICK_DIRECTION)((lParam.ToInt64() >> 5) & 0x7);
+                // wParam (FLICK_DATA) のビット5から7がフリックの方向。lParam はフリックした画面上の点
+                var direction = (FLICK_DIRECTION)((wParam.ToInt64() >> 5) & 0x7);
                 if (direction == FLICK_DIRECTION.LEFT || direction == FLICK_DIRECTION.RIGHT)
                 {
                     MainWindowFlick(direction);
