@@ -1,5 +1,6 @@
 namespace Com.Pelvitia.PC.TouchMemo
 {
+    using System;
     using System.Diagnostics;
     using System.Threading;
     using System.Windows;
@@ -31,11 +32,11 @@ namespace Com.Pelvitia.PC.TouchMemo
             if (!createdNew)
             {
                 // メインウィンドウを開かずに終了する
-                StartupUri = null;
                 Shutdown();
                 return;
             }
 
+            StartupUri = new Uri("MainWindow.xaml", UriKind.Relative);
             base.OnStartup(e);
         }
 
