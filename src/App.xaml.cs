@@ -22,7 +22,7 @@ namespace Com.Pelvitia.PC.TouchMemo
         public bool ForceShuttingDown { get; private set; }
 
         /// <summary>
-        /// アプリケーションの開始時に、同じユーザーで既に起動していれば終了します。
+        /// アプリケーションの開始時に、同じユーザーで既に起動していれば終了し、そうでなければメインウィンドウを開きます。
         /// </summary>
         /// <param name="e">イベント引数。</param>
         protected override void OnStartup(StartupEventArgs e)
