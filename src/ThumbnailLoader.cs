@@ -4,7 +4,8 @@
  * list goes into a queue guarded by a lock. The worker takes one path at a time, builds a frozen
  * bitmap through GetThumbnail, and posts progress to the captured dispatcher context. When the
  * worker ends, the completion callback runs on that context, clears the thread reference, and then
- * either starts a fresh worker for paths queued in the meantime or raises LoadThumbnailCompleted.
+ * either starts a fresh worker for paths queued in the meantime or raises LoadThumbnailCompleted;
+ * a completion from an earlier worker, posted after a newer one has started, is dropped.
  * Cancellation is a shared interlocked flag that the worker checks after every file.
  */
 namespace Com.Pelvitia.PC.TouchMemo
@@ -315,7 +316,9 @@ namespace Com.Pelvitia.PC.TouchMemo
         /// <param name="canceled">キャンセルされたかどうあか。</param>
         private void FinishLoadingThumbnail(Exception exception, bool canceled)
         {
-            var args = new AsyncCompletedEventArgs(exception, canceled, null);
+            // The worker thread goes along as the user state so the callback can tell its own run's
+            // completion from one left behind by a worker that CancelLoadThumbnail let go of.
+            var args = new AsyncCompletedEventArgs(exception, canceled, Thread.CurrentThread);
             m_requestingContext.Post(m_loadThumbnailCompletedCallback, args);
         }
         #endregion
@@ -375,7 +378,15 @@ namespace Com.Pelvitia.PC.TouchMemo
         /// <param name="state">このスレッドから渡された状態の情報。</param>
         private void LoadThumbnailCompletedCallback(object state)
         {
-            // Runs on the requesting thread after the worker has left its loop.
+            // Runs on the requesting thread after the worker has left its loop. A completion from a
+            // worker that CancelLoadThumbnail let go of, arriving after LoadThumbnail has started a
+            // newer worker, is dropped; the newer worker's own completion follows.
+            var args = state as AsyncCompletedEventArgs;
+            if ((m_loadThread != null) && (m_loadThread != args.UserState))
+            {
+                return;
+            }
+
             m_loadThread = null;
 
             // キューにたまっていた場合は継続して起動
@@ -389,7 +400,7 @@ namespace Com.Pelvitia.PC.TouchMemo
             else
             {
                 // The event carries the error and cancel state of the last worker run.
-                OnLoadThumbnailCompleted(state as AsyncCompletedEventArgs);
+                OnLoadThumbnailCompleted(args);
             }
         }
         #endregion
