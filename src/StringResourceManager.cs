@@ -267,7 +267,7 @@ namespace Com.Pelvitia.PC.TouchMemo
             string textMemoFontSize = sb.ToString().Replace("\\n", Environment.NewLine);
             memoEditResources.TextMemoFontSize = 1; // デフォルト値
             double fontSizeValue;
-            if ((!String.IsNullOrEmpty(textMemoFontSize)) && (Double.TryParse(textMemoFontSize, out fontSizeValue)))
+            if ((!String.IsNullOrEmpty(textMemoFontSize)) && (Double.TryParse(textMemoFontSize, NumberStyles.Float, CultureInfo.InvariantCulture, out fontSizeValue)))
             {
                 memoEditResources.TextMemoFontSize = fontSizeValue;
             }
