@@ -1068,8 +1068,8 @@ namespace Com.Pelvitia.PC.TouchMemo
             {
                 // InvariantCulture keeps the file name independent of the user's regional format
                 // settings.
-                string date = string.Format(CultureInfo.InvariantCulture, Properties.Resources.MemoImageFileNameFormat, m_memoData.CreationTime, m_memoData.GetHashCode());
-                m_memoData.ImagePath = MiscellaneousHelper.GetUniqueFilePath(MiscellaneousHelper.MemoImageFolderPath, date, Properties.Resources.MemoImageFileExtension);
+                string fileName = string.Format(CultureInfo.InvariantCulture, Properties.Resources.MemoImageFileNameFormat, m_memoData.CreationTime, m_memoData.GetHashCode());
+                m_memoData.ImagePath = MiscellaneousHelper.GetUniqueFilePath(MiscellaneousHelper.MemoImageFolderPath, fileName, Properties.Resources.MemoImageFileExtension);
             }
             SaveImage(m_memoData.ImagePath, image);
         }
