@@ -116,8 +116,8 @@ namespace Com.Pelvitia.PC.TouchMemo
         protected override void OnRender(DrawingContext drawingContext)
         {
             SolidColorBrush back = new SolidColorBrush(Color.FromArgb(255, 100, 200, 255));
-            SolidColorBrush forground = new SolidColorBrush(Color.FromArgb(255, 100, 100, 255));
-            Pen pen = new Pen(forground, 1);
+            SolidColorBrush foreground = new SolidColorBrush(Color.FromArgb(255, 100, 100, 255));
+            Pen pen = new Pen(foreground, 1);
 
             // The box is centred horizontally on the pointer with 90 percent of its height above
             // it; for ImageSize 100x80 at pointer (300,200) it spans x 250 to 350 and y 128 to

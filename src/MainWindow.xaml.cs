@@ -670,7 +670,7 @@ namespace Com.Pelvitia.PC.TouchMemo
                         double diffX = mousePosInMouseEvent.X - m_startSizeChangingWindowMousePos.X;
                         double diffY = mousePosInMouseEvent.Y - m_startSizeChangingWindowMousePos.Y;
 
-                        double wdith = m_changingWindowStartSize.Width + diffX;
+                        double width = m_changingWindowStartSize.Width + diffX;
                         double height = m_changingWindowStartSize.Height + diffY;
 
                         Rect workArea = SystemParameters.WorkArea;
@@ -679,8 +679,8 @@ namespace Com.Pelvitia.PC.TouchMemo
                         // below m_minRatio. From a 1248 by 832 start, dragging by (+102, +30) asks
                         // for 1350 by 862: ratios 1.324 and 1.268, so m_ratio becomes 1.268 and
                         // the window about 1293 by 862.
-                        Size clambedSize = new Size(Math.Max(1, Math.Min(workArea.Width, wdith)), Math.Max(1, Math.Min(workArea.Height, height)));
-                        m_ratio = Math.Min(clambedSize.Width / RootGrid.Width, clambedSize.Height / RootGrid.Height);
+                        Size clampedSize = new Size(Math.Max(1, Math.Min(workArea.Width, width)), Math.Max(1, Math.Min(workArea.Height, height)));
+                        m_ratio = Math.Min(clampedSize.Width / RootGrid.Width, clampedSize.Height / RootGrid.Height);
                         m_ratio = Math.Max(m_minRatio, m_ratio);
                         Width = RootGrid.Width * m_ratio;
                         Height = RootGrid.Height * m_ratio;
