@@ -37,13 +37,13 @@ namespace Com.Pelvitia.PC.TouchMemo
             // The data folder starts from the local application data folder and then gets the
             // entry assembly's company name and the configured folder name appended; for example,
             // company C and folder name F give LocalApplicationData\C\F.
-            string commonApplicationData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            MemoDataFolderPath = commonApplicationData;
+            string localApplicationData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            MemoDataFolderPath = localApplicationData;
             object[] attributes = Assembly.GetEntryAssembly().GetCustomAttributes(
                 typeof(AssemblyCompanyAttribute), false);
             if (attributes.Length > 0)
             {
-                MemoDataFolderPath = Path.Combine(commonApplicationData, ((AssemblyCompanyAttribute)attributes[0]).Company);
+                MemoDataFolderPath = Path.Combine(localApplicationData, ((AssemblyCompanyAttribute)attributes[0]).Company);
             }
 
             // The picture folder is the user's Pictures folder plus the same folder name when one
