@@ -345,8 +345,7 @@ namespace Com.Pelvitia.PC.TouchMemo
             BitmapEncoder returnValue = null;
             if ((decoder == null) || (decoder is BmpBitmapDecoder))
             {
-                BmpBitmapEncoder bmpEncoder = new BmpBitmapEncoder();
-                returnValue = bmpEncoder;
+                returnValue = new BmpBitmapEncoder();
             }
             else if (decoder is JpegBitmapDecoder)
             {
@@ -360,13 +359,11 @@ namespace Com.Pelvitia.PC.TouchMemo
             }
             else if (decoder is GifBitmapDecoder)
             {
-                GifBitmapEncoder gifEnc = new GifBitmapEncoder();
-                returnValue = gifEnc;
+                returnValue = new GifBitmapEncoder();
             }
             else if (decoder is PngBitmapDecoder)
             {
-                PngBitmapEncoder pngEncoder = new PngBitmapEncoder();
-                returnValue = pngEncoder;
+                returnValue = new PngBitmapEncoder();
             }
             else
             {
